@@ -1,0 +1,28 @@
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+
+namespace JalviTix.Views;
+
+public partial class CalendarDayView : UserControl
+{
+    public CalendarDayView()
+    {
+        InitializeComponent();
+    }
+
+    private void Appointment_PointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        // Only a Control can carry an attached flyout; any other sender is ignored.
+        // ShowAttachedFlyout opens the flyout set on that element in markup.
+        if (sender is Control control)
+            FlyoutBase.ShowAttachedFlyout(control);
+    }
+
+    private void Event_PointerPressed(object? sender, PointerPressedEventArgs e)
+    {
+        if (sender is Control control)
+            FlyoutBase.ShowAttachedFlyout(control);
+    }
+}
