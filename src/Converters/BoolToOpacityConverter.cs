@@ -1,0 +1,7 @@
+namespace JalviTix.Converters;
+
+public class BoolToOpacityConverter : OneWayConverter
+{
+    public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+        value is true ? 1.0 : 0.0;
+}

@@ -1,0 +1,9 @@
+using Avalonia.Data.Converters;
+
+namespace JalviTix.Converters;
+
+public class WeekDayPercentageToWidthConverter : IMultiValueConverter
+{
+    public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture) =>
+        values.Count == 2 && values[0] is double percent && values[1] is double width ? width / 7 * percent / 100 : 0.0;
+}

@@ -1,0 +1,5 @@
+namespace JalviTix;
+
+public static class MenuHelper
+{
+}

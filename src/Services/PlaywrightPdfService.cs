@@ -1,0 +1,5 @@
+namespace JalviTix.Services;
+
+public class PlaywrightPdfService
+{
+}

@@ -1,0 +1,5 @@
+namespace JalviTix.ViewModels;
+
+public partial class MailViewModel : ViewModelBase
+{
+}
