@@ -17,6 +17,8 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] private string? _selectedFile;
     [ObservableProperty] private IReadOnlyList<FolderGroup> _folderGroups = [];
     [ObservableProperty] private string _status = "Open an .ost or .pst file.";
+    [ObservableProperty] private object? _selectedNode;
+    [ObservableProperty] private int _selectedTab;
 
     public MailViewModel Mail { get; }
     public CalendarViewModel Calendar { get; }
@@ -67,6 +69,28 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         if (value != null && value != _loadedPath)
             _ = LoadFoldersAsync(value);
+    }
+
+    // A folder loads the view model of its group's kind; task and note folders are only listed.
+    partial void OnSelectedNodeChanged(object? value)
+    {
+        if (value is not FolderInfo folder)
+            return;
+        switch (FolderGroups.First(g => g.Folders.Contains(folder)).Title)
+        {
+            case "Mail":
+                Mail.LoadFolder(folder);
+                SelectedTab = 0;
+                break;
+            case "Calendar":
+                Calendar.LoadFolder(folder);
+                SelectedTab = 1;
+                break;
+            case "Contacts":
+                Contacts.LoadFolder(folder);
+                SelectedTab = 2;
+                break;
+        }
     }
 
     private async Task<bool> LoadFoldersAsync(string path)

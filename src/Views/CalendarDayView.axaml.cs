@@ -20,6 +20,7 @@ public partial class CalendarDayView : UserControl
     public CalendarDayView()
     {
         InitializeComponent();
+        AppointmentsControl.ItemsPanel = ItemsCanvasTemplate;
     }
 
     private void Appointment_PointerPressed(object? sender, PointerPressedEventArgs e)

@@ -41,7 +41,7 @@ public class MapiAttachment
     [JsonIgnore] public Dictionary<long, MapiProperty> Properties { get; } = new();
 }
 
-public class MapiMessage
+public class MapiMessage : IMapiMessageItem
 {
     public string? Subject { get; set; }
     public string? Body { get; set; }
@@ -66,8 +66,7 @@ public class MapiMessage
         Properties.TryGetValue(tag, out var p) && p.Value is int i ? i : null;
 
     // Appointments and contacts carry their own item; anything else stays a plain message.
-    public IMapiMessageItem ToMapiMessageItem() => (IMapiMessageItem?)Calendar ?? (IMapiMessageItem?)Contact
-        ?? throw new InvalidOperationException($"{MessageClass} has no item form");
+    public IMapiMessageItem ToMapiMessageItem() => (IMapiMessageItem?)Calendar ?? (IMapiMessageItem?)Contact ?? this;
 
     internal void Load()
     {
