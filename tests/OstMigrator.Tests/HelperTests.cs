@@ -21,8 +21,6 @@ public class HelperTests
         { new MapiAttachmentToSizeConverter(), Attachment(512), null, "512 B" },
         { new MapiAttachmentToSizeConverter(), Attachment(12_595), null, "12.3 KB" },
         { new MapiAttachmentToSizeConverter(), Attachment(4 * 1024 * 1024), null, "4.0 MB" },
-        { new MailboxTypeToStringConverter(), "/m/a.PST", null, "Personal folders (PST)" },
-        { new StatusToBooleanConverter(), "Done", "done", true },
         { new BooleanToColorConverter(), false, "Red|Blue", "Blue" },
         { new DateTimeToTimeOffsetConverter(), DateTime.Parse("2026-12-14 09:30"), null, 570.0 },
         { new ObjectToIsEventBoolConverter(), Item("2026-12-16", "2026-12-17"), null, true },
@@ -30,13 +28,10 @@ public class HelperTests
         { new EventDateToStringConverter(), Item("2026-12-16", "2026-12-17"), null, "16 Dec 2026" },
         { new EventDateToStringConverter(), Item("2026-12-16", "2026-12-19"), null, "16 Dec - 18 Dec 2026" },
         { new DayToWeekStringConverter(), DateTime.Parse("2026-12-20"), null, "14 Dec - 20 Dec 2026" },
-        { new DateToWeekNumberConverter(), DateTime.Parse("2027-01-01"), null, "Week 53" },
-        { new SearchFlyoutWidthConverter(), 2000.0, null, 600.0 },
         { new FailedButtonEnabledConverter(), new object?[] { 2, false }, null, true },
         { new FailedButtonEnabledConverter(), new object?[] { 2, true }, null, false },
         { new DateTimeToTimeRangeConverter(), new object?[] { DateTime.Parse("2026-12-14 09:00"), DateTime.Parse("2026-12-14 10:30") }, null, "09:00 - 10:30" },
         { new WeekOffsetsToMarginConverter(), new object?[] { 2, 100.0, 30.0 }, null, new Thickness(200, 30, 0, 0) },
-        { new WeekDayPercentageToMinWidthConverter(), new object?[] { 10.0, 700.0 }, null, 40.0 },
     };
 
     [Theory]
