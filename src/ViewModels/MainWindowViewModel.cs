@@ -2,6 +2,7 @@ using Aspose.Email.Storage.Pst;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using JalviTix.Models;
 using JalviTix.Services;
 
 namespace JalviTix.ViewModels;
@@ -19,6 +20,11 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] private string _status = "Open an .ost or .pst file.";
     [ObservableProperty] private object? _selectedNode;
     [ObservableProperty] private int _selectedTab;
+    [ObservableProperty] private string _tenant = "";
+    [ObservableProperty] private string _clientId = "";
+    [ObservableProperty] private string _secret = "";
+    [ObservableProperty] private IReadOnlyList<Credentials> _savedCredentials = [];
+    [ObservableProperty] private Credentials? _selectedCredentials;
 
     public MailViewModel Mail { get; }
     public CalendarViewModel Calendar { get; }
@@ -33,6 +39,43 @@ public partial class MainWindowViewModel : ViewModelBase
         Calendar = calendar;
         Contacts = contacts;
         _ = ReopenLastFileAsync();
+        _ = LoadCredentialsAsync();
+    }
+
+    private async Task LoadCredentialsAsync()
+    {
+        SavedCredentials = await _settingsService.GetSavedCredentialsListAsync();
+        if (await _settingsService.GetSavedCredentialsAsync() is { } last)
+            (Tenant, ClientId, Secret) = (last.Tenant, last.ClientId, last.Secret);
+    }
+
+    [RelayCommand]
+    private async Task SaveCredentialsAsync()
+    {
+        if (string.IsNullOrWhiteSpace(Tenant) || string.IsNullOrWhiteSpace(ClientId) || string.IsNullOrWhiteSpace(Secret))
+        {
+            Status = "Tenant id, client id and client secret are all needed.";
+            return;
+        }
+        var existing = await _settingsService.GetCredentialsByTenantAndClientIdAsync(Tenant, ClientId);
+        await _settingsService.SaveCredentialsAsync(new Credentials { Tenant = Tenant, ClientId = ClientId, Secret = Secret });
+        Status = existing.Tenant == null ? "Credentials saved." : "Credentials updated.";
+        SavedCredentials = await _settingsService.GetSavedCredentialsListAsync();
+    }
+
+    async partial void OnSelectedCredentialsChanged(Credentials? value)
+    {
+        if (value != null)
+            (Tenant, ClientId, Secret) = await _settingsService.GetCredentialsByIdAsync(value.Id);
+    }
+
+    [RelayCommand]
+    private async Task DeleteCredentialsAsync()
+    {
+        if (SelectedCredentials == null)
+            return;
+        await _settingsService.DeleteCredentialsAsync(SelectedCredentials.Id);
+        SavedCredentials = await _settingsService.GetSavedCredentialsListAsync();
     }
 
     private async Task ReopenLastFileAsync()
