@@ -1,7 +1,11 @@
+using System.Collections.ObjectModel;
+using System.Net.Mail;
 using Aspose.Email.Storage.Pst;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using JalviTix.Helpers;
 using JalviTix.Models;
 using JalviTix.Services;
 
@@ -25,6 +29,13 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] private string _secret = "";
     [ObservableProperty] private IReadOnlyList<Credentials> _savedCredentials = [];
     [ObservableProperty] private Credentials? _selectedCredentials;
+    [ObservableProperty] private string _targetMailbox = "";
+    [ObservableProperty] private bool _isBusy;
+    [ObservableProperty] private int _progress;
+    [ObservableProperty] private string _summary = "";
+    private CancellationTokenSource? _cancellation;
+
+    public ObservableCollection<string> LogLines { get; } = new();
 
     public MailViewModel Mail { get; }
     public CalendarViewModel Calendar { get; }
@@ -114,26 +125,62 @@ public partial class MainWindowViewModel : ViewModelBase
             _ = LoadFoldersAsync(value);
     }
 
-    // A folder loads the view model of its group's kind; task and note folders are only listed.
+    [RelayCommand]
+    private async Task MigrateAsync()
+    {
+        if (SelectedFile == null || !MailAddress.TryCreate(TargetMailbox, out _) || string.IsNullOrWhiteSpace(Tenant)
+            || string.IsNullOrWhiteSpace(ClientId) || string.IsNullOrWhiteSpace(Secret))
+        {
+            Status = "Migration needs an open file, a valid target mailbox address and the credentials.";
+            return;
+        }
+        var (path, mailbox) = (SelectedFile, TargetMailbox);
+        IsBusy = true;
+        LogLines.Clear();
+        _cancellation = new CancellationTokenSource();
+        Status = $"Migrating {Path.GetFileName(path)} to {mailbox}...";
+        try
+        {
+            using var graph = new GraphOfficeHelper(Tenant, ClientId, Secret, line => Dispatcher.UIThread.Post(() => LogLines.Add(line)));
+            var progress = new Progress<int>(percent => Progress = percent);
+            var history = await Task.Run(() => graph.MigrateAsync(path, mailbox, new IncrementalHelper(path, mailbox), progress, _cancellation.Token));
+            Summary = $"{history.MigratedMessages} migrated, {history.SkippedMessages} skipped, {history.FailedMessages} failed of {history.TotalMessages} messages; " +
+                $"{history.FailedAttachments} attachments failed ({history.EndTime - history.StartTime:mm\\:ss}).";
+            Status = "Migration finished.";
+        }
+        catch (OperationCanceledException)
+        {
+            Status = "Migration cancelled.";
+        }
+        catch (Exception ex)
+        {
+            Status = $"Migration failed: {ex.Message}";
+        }
+        finally
+        {
+            IsBusy = false;
+        }
+    }
+
+    [RelayCommand]
+    private void Cancel() => _cancellation?.Cancel();
+
+    // A folder loads the view model of its group's kind; the first three groups are in the tabs' order,
+    // and task and note folders are only listed.
     partial void OnSelectedNodeChanged(object? value)
     {
         if (value is not FolderInfo folder)
             return;
-        switch (FolderGroups.First(g => g.Folders.Contains(folder)).Title)
-        {
-            case "Mail":
-                Mail.LoadFolder(folder);
-                SelectedTab = 0;
-                break;
-            case "Calendar":
-                Calendar.LoadFolder(folder);
-                SelectedTab = 1;
-                break;
-            case "Contacts":
-                Contacts.LoadFolder(folder);
-                SelectedTab = 2;
-                break;
-        }
+        var kind = FolderGroups.ToList().FindIndex(g => g.Folders.Contains(folder));
+        if (kind == 0)
+            Mail.LoadFolder(folder);
+        else if (kind == 1)
+            Calendar.LoadFolder(folder);
+        else if (kind == 2)
+            Contacts.LoadFolder(folder);
+        else
+            return;
+        SelectedTab = kind;
     }
 
     private async Task<bool> LoadFoldersAsync(string path)

@@ -38,7 +38,7 @@ public class MapiAttachment
     public string? LongFileName { get; set; }
     public byte[] BinaryData { get; set; } = [];
     public string? MimeTag { get; set; }
-    [JsonIgnore] public Dictionary<long, MapiProperty> Properties { get; } = new();
+    public Dictionary<long, MapiProperty> Properties { get; } = new();
 }
 
 public class MapiMessage : IMapiMessageItem
@@ -56,7 +56,7 @@ public class MapiMessage : IMapiMessageItem
     public string[]? Categories { get; set; }
     public List<MapiRecipient> Recipients { get; set; } = [];
     public List<MapiAttachment> Attachments { get; set; } = [];
-    [JsonIgnore] public Dictionary<long, MapiProperty> Properties { get; } = new();
+    public Dictionary<long, MapiProperty> Properties { get; } = new();
     [JsonInclude] internal int? Importance { get; set; }
     [JsonInclude] internal string? TransportMessageHeaders { get; set; }
     [JsonInclude] internal MapiCalendar? Calendar { get; set; }
