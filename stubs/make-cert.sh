@@ -1,6 +1,5 @@
 #!/bin/bash
-# Makes, when missing, the self-signed certificate for 127.0.0.1 that the Graph stand-in serves,
-# and a CA bundle (the system's plus it) for SSL_CERT_FILE, in stubs/.cert (not tracked).
+# Makes the Graph stand-in's self-signed certificate for 127.0.0.1, and a CA bundle with it for SSL_CERT_FILE.
 set -e
 dir="$(cd "$(dirname "$0")" && pwd)/.cert"
 [ -f "$dir/bundle.pem" ] && exit 0

@@ -6,18 +6,14 @@ namespace JalviTix.Helpers;
 
 public static class ColorHelper
 {
-    private static readonly string[] Keys =
-    [
-        "SystemAccentColor", "SystemAccentColorDark1", "SystemAccentColorDark2", "SystemAccentColorDark3",
-        "SystemAccentColorLight1", "SystemAccentColorLight2", "SystemAccentColorLight3"
-    ];
+    private static readonly string[] Suffixes = ["", "Dark1", "Dark2", "Dark3", "Light1", "Light2", "Light3"];
 
     public static async Task<Dictionary<string, SolidColorBrush>> GetSystemColorsAsync() =>
         await Dispatcher.UIThread.InvokeAsync(() =>
         {
             var app = Application.Current!;
             var colors = new Dictionary<string, SolidColorBrush>();
-            foreach (var key in Keys)
+            foreach (var key in Suffixes.Select(s => "SystemAccentColor" + s))
             {
                 if (app.TryGetResource(key, app.ActualThemeVariant, out var value) && value is Color color)
                     colors[key] = new SolidColorBrush(color);

@@ -1,6 +1,5 @@
 namespace JalviTix.Models;
 
-// The summary of one migration run.
 public class HistoryInfo
 {
     public string FilePath { get; set; } = "";

@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.Input;
 
 namespace JalviTix.ViewModels;
 
-// One day of the calendar: all-day events apart from timed appointments.
 public record CalendarDay(DateTime Date, IReadOnlyList<MapiCalendar> Events, IReadOnlyList<MapiCalendar> Appointments);
 
 public partial class CalendarViewModel : ViewModelBase

@@ -9,7 +9,7 @@ public interface IMapiMessageItem { }
 public enum MapiRecipientType { MAPI_TO = 1, MAPI_CC = 2, MAPI_BCC = 3 }
 
 [Flags]
-public enum MapiMessageFlags { MSGFLAG_READ = 1, MSGFLAG_UNSENT = 8 }
+public enum MapiMessageFlags { MSGFLAG_READ = 1 }
 
 public static class MapiPropertyTag
 {

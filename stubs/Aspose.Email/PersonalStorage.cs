@@ -1,7 +1,5 @@
-// Stand-in for the paid Aspose.Email library (Aspose.Email.Storage.Pst). No served package reads
-// OST/PST files, so this reads a mailbox written as JSON in place of one:
-// { "Folders": [ { "DisplayName", "ContainerClass", "Folders": [...], "Messages": [MapiMessage
-// fields, BinaryData as base64, "Importance", "TransportMessageHeaders", "Calendar", "Contact"] } ] }
+// Stand-in for the paid Aspose.Email library (Aspose.Email.Storage.Pst): reads a mailbox written as
+// JSON in place of an OST/PST file: {"Folders": [{"DisplayName", "ContainerClass", "Folders", "Messages"}]}.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Aspose.Email.Mapi;

@@ -11,7 +11,6 @@ GraphServer.Start(args[0], args[1], args[2]).WaitForShutdown();
 
 public static class GraphServer
 {
-    // An item of a mailbox: a folder, message or attachment under its parent's id.
     private record Item(string User, string Parent, JsonObject Json);
 
     private record Upload(string User, string MessageId, JsonObject Attachment, MemoryStream Data);
@@ -35,22 +34,18 @@ public static class GraphServer
             await gate.WaitAsync();
             try
             {
-                if (context.Request.Path.StartsWithSegments("/v1.0"))
+                if (!context.Request.Path.StartsWithSegments("/v1.0"))
+                    await next();
+                else if (throttle > 0)
                 {
-                    if (throttle > 0)
-                    {
-                        throttle--;
-                        context.Response.StatusCode = 429;
-                        context.Response.Headers.RetryAfter = "1";
-                        return;
-                    }
-                    if (!tokens.Contains(context.Request.Headers.Authorization.ToString().Replace("Bearer ", "")))
-                    {
-                        context.Response.StatusCode = 401;
-                        return;
-                    }
+                    throttle--;
+                    context.Response.StatusCode = 429;
+                    context.Response.Headers.RetryAfter = "1";
                 }
-                await next();
+                else if (!tokens.Contains(context.Request.Headers.Authorization.ToString().Replace("Bearer ", "")))
+                    context.Response.StatusCode = 401;
+                else
+                    await next();
             }
             finally
             {

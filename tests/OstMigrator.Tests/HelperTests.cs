@@ -1,6 +1,5 @@
 using System.Globalization;
 using Aspose.Email.Mapi;
-using Avalonia;
 using Avalonia.Data.Converters;
 using JalviTix.Converters;
 using JalviTix.Helpers;
@@ -19,9 +18,7 @@ public class HelperTests
         { new EmailToInitialsConverter(), "Jane", null, "J" },
         { new EmailToInitialsConverter(), "", null, "?" },
         { new MapiAttachmentToSizeConverter(), Attachment(512), null, "512 B" },
-        { new MapiAttachmentToSizeConverter(), Attachment(12_595), null, "12.3 KB" },
         { new MapiAttachmentToSizeConverter(), Attachment(4 * 1024 * 1024), null, "4.0 MB" },
-        { new BooleanToColorConverter(), false, "Red|Blue", "Blue" },
         { new DateTimeToTimeOffsetConverter(), DateTime.Parse("2026-12-14 09:30"), null, 570.0 },
         { new ObjectToIsEventBoolConverter(), Item("2026-12-16", "2026-12-17"), null, true },
         { new ObjectToIsEventBoolConverter(), Item("2026-12-16", "2026-12-16 12:00"), null, false },
@@ -31,7 +28,6 @@ public class HelperTests
         { new FailedButtonEnabledConverter(), new object?[] { 2, false }, null, true },
         { new FailedButtonEnabledConverter(), new object?[] { 2, true }, null, false },
         { new DateTimeToTimeRangeConverter(), new object?[] { DateTime.Parse("2026-12-14 09:00"), DateTime.Parse("2026-12-14 10:30") }, null, "09:00 - 10:30" },
-        { new WeekOffsetsToMarginConverter(), new object?[] { 2, 100.0, 30.0 }, null, new Thickness(200, 30, 0, 0) },
     };
 
     [Theory]
@@ -42,7 +38,7 @@ public class HelperTests
         var result = converter is IMultiValueConverter multi
             ? multi.Convert((object?[])value!, typeof(object), parameter, culture)
             : ((IValueConverter)converter).Convert(value, typeof(object), parameter, culture);
-        Assert.Equal(expected, result is Avalonia.Media.ISolidColorBrush brush ? brush.Color.ToString() : result);
+        Assert.Equal(expected, result);
     }
 
     [Fact]

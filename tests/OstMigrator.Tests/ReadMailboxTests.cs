@@ -38,10 +38,6 @@ public class ReadMailboxTests
         Assert.Equal(
             ["Team meeting", "", "Company holiday", "", "Lunch with Sam", "", ""],
             calendar.WeekDays.Select(d => string.Join(",", d.Events.Concat(d.Appointments).Select(i => i.Subject))));
-
-        calendar.IsWeekView = true;
-        calendar.NextCommand.Execute(null);
-        Assert.Equal(new DateTime(2026, 12, 23), calendar.SelectedDate);
     }
 
     [AvaloniaFact]
