@@ -15,7 +15,6 @@ public partial class GraphOfficeHelper
     // Upload sessions take chunks in multiples of 320 KiB.
     private const int LargeUploadChunkBytes = 320 * 1024 * 8;
 
-    // Attachments from this size on go through an upload session.
     private const int SmallAttachmentLimit = 3 * 1024 * 1024;
 
     private readonly GraphServiceClient _graphClient;
@@ -77,6 +76,21 @@ public partial class GraphOfficeHelper
             }
         }
         history.EndTime = DateTime.Now;
+        return history;
+    }
+
+    // Uploads again each attachment that the tracker holds as failed; a new failure records it again.
+    public async Task<HistoryInfoModel> RetryFailedAsync(string ostPath, string userEmail, HistoryInfoModel history, IncrementalHelper tracker, CancellationToken token)
+    {
+        using var storage = PersonalStorage.FromFile(ostPath);
+        foreach (var failed in tracker.GetFailedAttachments())
+        {
+            var attachment = storage.ExtractMessage(failed.EntryId).Attachments
+                .First(a => a.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString() == failed.AttachmentNumber);
+            tracker.RemoveFailedAttachment(failed);
+            await UploadFailedLargeAttachmentAsync(userEmail, failed.MessageId, failed.EntryId, attachment, history, tracker, token).ConfigureAwait(false);
+        }
+        history.FailedAttachments = tracker.GetFailedAttachments().Count;
         return history;
     }
 

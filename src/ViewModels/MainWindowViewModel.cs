@@ -33,7 +33,10 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty] private bool _isBusy;
     [ObservableProperty] private int _progress;
     [ObservableProperty] private string _summary = "";
+    [ObservableProperty] private int _failedCount;
     private CancellationTokenSource? _cancellation;
+    private HistoryInfo? _history;
+    private readonly IProgress<int> _progressReporter;
 
     public ObservableCollection<string> LogLines { get; } = new();
 
@@ -49,6 +52,7 @@ public partial class MainWindowViewModel : ViewModelBase
         Mail = mail;
         Calendar = calendar;
         Contacts = contacts;
+        _progressReporter = new Progress<int>(percent => Progress = percent);
         _ = ReopenLastFileAsync();
         _ = LoadCredentialsAsync();
     }
@@ -121,46 +125,60 @@ public partial class MainWindowViewModel : ViewModelBase
 
     partial void OnSelectedFileChanged(string? value)
     {
+        RefreshFailedCount();
         if (value != null && value != _loadedPath)
             _ = LoadFoldersAsync(value);
     }
 
     [RelayCommand]
-    private async Task MigrateAsync()
+    private Task MigrateAsync() => RunAsync("Migration", (graph, path, mailbox, tracker, token) =>
+        graph.MigrateAsync(path, mailbox, tracker, _progressReporter, token));
+
+    [RelayCommand]
+    private Task RetryFailedAsync() => RunAsync("Retry", (graph, path, mailbox, tracker, token) =>
+        graph.RetryFailedAsync(path, mailbox, _history is { } h && h.FilePath == path && h.Mailbox == mailbox ? h : new HistoryInfo(), tracker, token));
+
+    private async Task RunAsync(string name, Func<GraphOfficeHelper, string, string, IncrementalHelper, CancellationToken, Task<HistoryInfo>> work)
     {
         if (SelectedFile == null || !MailAddress.TryCreate(TargetMailbox, out _) || string.IsNullOrWhiteSpace(Tenant)
             || string.IsNullOrWhiteSpace(ClientId) || string.IsNullOrWhiteSpace(Secret))
         {
-            Status = "Migration needs an open file, a valid target mailbox address and the credentials.";
+            Status = $"{name} needs an open file, a valid target mailbox address and the credentials.";
             return;
         }
         var (path, mailbox) = (SelectedFile, TargetMailbox);
         IsBusy = true;
         LogLines.Clear();
         _cancellation = new CancellationTokenSource();
-        Status = $"Migrating {Path.GetFileName(path)} to {mailbox}...";
+        Status = $"{name}: {Path.GetFileName(path)} to {mailbox}...";
         try
         {
             using var graph = new GraphOfficeHelper(Tenant, ClientId, Secret, line => Dispatcher.UIThread.Post(() => LogLines.Add(line)));
-            var progress = new Progress<int>(percent => Progress = percent);
-            var history = await Task.Run(() => graph.MigrateAsync(path, mailbox, new IncrementalHelper(path, mailbox), progress, _cancellation.Token));
+            var history = _history = await Task.Run(() => work(graph, path, mailbox, new IncrementalHelper(path, mailbox), _cancellation.Token));
             Summary = $"{history.MigratedMessages} migrated, {history.SkippedMessages} skipped, {history.FailedMessages} failed of {history.TotalMessages} messages; " +
-                $"{history.FailedAttachments} attachments failed ({history.EndTime - history.StartTime:mm\\:ss}).";
-            Status = "Migration finished.";
+                $"{history.FailedAttachments} attachments failed.";
+            Status = $"{name} finished.";
         }
         catch (OperationCanceledException)
         {
-            Status = "Migration cancelled.";
+            Status = $"{name} cancelled.";
         }
         catch (Exception ex)
         {
-            Status = $"Migration failed: {ex.Message}";
+            Status = $"{name} failed: {ex.Message}";
         }
         finally
         {
             IsBusy = false;
+            RefreshFailedCount();
         }
     }
+
+    // The tracker of the open file and target mailbox keeps the failed attachments across restarts.
+    private void RefreshFailedCount() => FailedCount = SelectedFile != null && MailAddress.TryCreate(TargetMailbox, out _)
+        ? new IncrementalHelper(SelectedFile, TargetMailbox).GetFailedAttachments().Count : 0;
+
+    partial void OnTargetMailboxChanged(string value) => RefreshFailedCount();
 
     [RelayCommand]
     private void Cancel() => _cancellation?.Cancel();

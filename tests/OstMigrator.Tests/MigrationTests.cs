@@ -7,7 +7,6 @@ using Microsoft.AspNetCore.Builder;
 
 namespace OstMigrator.Tests;
 
-// Runs GraphOfficeHelper against the Graph stand-in, started here on a free port.
 public class MigrationTests : IDisposable
 {
     private const string User = "user@contoso.test";
@@ -45,13 +44,10 @@ public class MigrationTests : IDisposable
 
     private async Task<JsonArray> GetAsync(string path)
     {
-        var token = await _client.PostAsync($"{_url}/tenant/oauth2/v2.0/token", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["grant_type"] = "client_credentials", ["client_id"] = "test", ["client_secret"] = "test"
-        }));
-        var request = new HttpRequestMessage(HttpMethod.Get, $"{_url}/v1.0/users/{User}/{path}");
-        request.Headers.Authorization = new("Bearer", (string?)(await token.Content.ReadFromJsonAsync<JsonObject>())!["access_token"]);
-        return (await (await _client.SendAsync(request)).Content.ReadFromJsonAsync<JsonObject>())!["value"]!.AsArray();
+        var token = await _client.PostAsync($"{_url}/tenant/oauth2/v2.0/token",
+            new FormUrlEncodedContent([new("grant_type", "client_credentials"), new("client_id", "test"), new("client_secret", "test")]));
+        _client.DefaultRequestHeaders.Authorization = new("Bearer", (string?)(await token.Content.ReadFromJsonAsync<JsonObject>())!["access_token"]);
+        return (await _client.GetFromJsonAsync<JsonObject>($"{_url}/v1.0/users/{User}/{path}"))!["value"]!.AsArray();
     }
 
     [Fact]
@@ -78,5 +74,25 @@ public class MigrationTests : IDisposable
         var second = await graph.MigrateAsync(mailbox, User, new IncrementalHelper(mailbox, User, _stateFolder), null, CancellationToken.None);
         Assert.Equal((2, 0), (second.SkippedMessages, second.MigratedMessages));
         Assert.Single(await GetAsync($"mailFolders/{inbox["id"]}/messages"));
+    }
+
+    [Fact]
+    public async Task A_large_attachment_whose_upload_fails_is_recorded_and_uploaded_by_the_retry()
+    {
+        var mailbox = WriteMailbox();
+        await _client.PostAsync($"{_url}/standin/fail-upload-sessions/6", null);
+        using var graph = new GraphOfficeHelper("tenant", "client", "secret");
+        var tracker = new IncrementalHelper(mailbox, User, _stateFolder);
+
+        var history = await graph.MigrateAsync(mailbox, User, tracker, null, CancellationToken.None);
+        Assert.Equal((2, 1), (history.MigratedMessages, history.FailedAttachments));
+        Assert.Equal("1", Assert.Single(tracker.GetFailedAttachments()).AttachmentNumber);
+
+        await graph.RetryFailedAsync(mailbox, User, history, tracker, CancellationToken.None);
+        Assert.Equal(0, history.FailedAttachments);
+        Assert.Empty(new IncrementalHelper(mailbox, User, _stateFolder).GetFailedAttachments());
+        var inbox = Assert.Single(await GetAsync("mailFolders/msgfolderroot/childFolders"))!;
+        var message = Assert.Single(await GetAsync($"mailFolders/{inbox["id"]}/messages"))!;
+        Assert.Contains(Convert.ToBase64String(_large), (await GetAsync($"messages/{message["id"]}/attachments")).Select(a => (string?)a!["contentBytes"]));
     }
 }
