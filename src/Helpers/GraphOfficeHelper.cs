@@ -385,7 +385,7 @@ namespace JalviTix.Helpers
                 Body = new ItemBody
                 {
                     ContentType = !string.IsNullOrEmpty(message.BodyHtml) ? BodyType.Html : BodyType.Text,
-                    Content = message.BodyHtml ?? message.Body ?? ""
+                    Content = !string.IsNullOrEmpty(message.BodyHtml) ? message.BodyHtml : message.Body ?? ""
                 },
                 ToRecipients = GetRecipients(message, MapiRecipientType.MAPI_TO)
                     .Select(r => new Recipient { EmailAddress = r }).ToList(),
@@ -447,11 +447,13 @@ namespace JalviTix.Helpers
                                 while ((line = reader.ReadLine()) != null)
                                 {
                                     // Only the first colon splits, so values that contain colons
-                                    // (times, addresses) stay whole. Lines without a colon, or
-                                    // starting with one, are skipped. This includes folded
-                                    // continuation lines that carry no colon.
+                                    // (times, addresses) stay whole. A folded continuation line
+                                    // (starting with white space) joins the header before it;
+                                    // other lines without a colon, or starting with one, are skipped.
                                     var parts = line.IndexOf(':');
-                                    if (parts > 0)
+                                    if (line.Length > 0 && char.IsWhiteSpace(line[0]) && headers.Count > 0)
+                                        headers[^1].Value += " " + line.Trim();
+                                    else if (parts > 0)
                                     {
                                         string name = line.Substring(0, parts).Trim();
                                         string value = line.Substring(parts + 1).Trim();

@@ -82,7 +82,7 @@ namespace JalviTix.Helpers
             else if (hasHtmlTag && !hasBodyTag)
             {
                 // Wrap just the body tag
-                return Regex.Replace(html, @"(<html[^>]*>\s*(?:<head>.*?</head>)?\s*)", "$1<body>") + "</body>";
+                return Regex.Replace(html, @"(<html[^>]*>\s*(?:<head>.*?</head>)?\s*)", "$1<body>", RegexOptions.IgnoreCase | RegexOptions.Singleline) + "</body>";
             }
 
             return html;  // Return the original HTML if both tags exist
@@ -94,7 +94,7 @@ namespace JalviTix.Helpers
             // Build regex pattern based on whether we are dealing with background or text color
             string pattern = isBackground
                 ? $@"(background(?:-color)?\s*:\s*)({oldColor})"
-                : $@"(color\s*:\s*)({oldColor})";
+                : $@"((?<![\w-])color\s*:\s*)({oldColor})";
 
             // Perform the replacement using regex with MatchEvaluator for custom replacement
             return Regex.Replace(html, pattern, new MatchEvaluator(m =>
@@ -145,7 +145,7 @@ namespace JalviTix.Helpers
                 var attributes = m.Groups[1].Value;
 
                 // If there's no style attribute, add the new color directly to the <a> tag
-                if (!attributes.Contains("style"))
+                if (!Regex.IsMatch(attributes, @"(?<![\w-])style\s*="))
                 {
                     attributes += $" style=\"color: {foregroundColor} !important;\"";
                 }

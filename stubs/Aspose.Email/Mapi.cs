@@ -49,7 +49,6 @@ public class MapiMessage : IMapiMessageItem
     public string? BodyRtf { get; set; }
     public string? SenderName { get; set; }
     public string? SenderEmailAddress { get; set; }
-    public string? MessageClass { get; set; }
     public DateTime DeliveryTime { get; set; }
     public DateTime ClientSubmitTime { get; set; }
     public MapiMessageFlags Flags { get; set; }

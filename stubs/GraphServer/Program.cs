@@ -6,7 +6,6 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc;
 
-// Arguments: the URL to serve, the PEM certificate and its key.
 GraphServer.Start(args[0], args[1], args[2]).WaitForShutdown();
 
 public static class GraphServer
@@ -99,8 +98,6 @@ public static class GraphServer
             message["parentFolderId"] = id;
             return Results.Json(Add(messages, user, id, message), statusCode: 201);
         });
-        users.MapGet("/messages/{id}", (string user, string id) =>
-            messages.FirstOrDefault(m => m.User == user.ToLowerInvariant() && (string?)m.Json["id"] == id) is { } m ? Results.Json(m.Json) : Results.NotFound());
         users.MapGet("/messages/{id}/attachments", (string user, string id) => List(attachments, user, id));
         users.MapPost("/messages/{id}/attachments", async (string user, string id, HttpRequest request) =>
         {

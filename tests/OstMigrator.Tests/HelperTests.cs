@@ -45,10 +45,10 @@ public class HelperTests
     public void Dark_theme_replaces_colours_wraps_the_body_and_injects_the_style()
     {
         var html = ThemeHelper.ConvertToDarkTheme(
-            "<p style=\"background-color: #ffffff; color: #000000\">Hi <a href=\"x\">link</a></p>", "#1e1e1e", "#e0e0e0");
+            "<p style=\"background-color: #ffffff; border-color: #333333; color: #000000\">Hi <a href=\"x\">link</a></p>", "#1e1e1e", "#e0e0e0");
 
         Assert.StartsWith("<html><head>", html);
-        Assert.Contains("<body><p style=\"background-color: #1e1e1e; color: #e0e0e0\">", html);
+        Assert.Contains("<body><p style=\"background-color: #1e1e1e; border-color: #333333; color: #e0e0e0\">", html);
         Assert.Contains("background-color: #1e1e1e !important;", html);
         Assert.Contains("<a href=\"x\" style=\"color: #e0e0e0 !important;\">", html);
         Assert.Throws<ArgumentException>(() => ThemeHelper.ConvertToDarkTheme("", "#1e1e1e", "#e0e0e0"));

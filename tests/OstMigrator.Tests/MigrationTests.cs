@@ -33,7 +33,7 @@ public class MigrationTests : IDisposable
         var path = Path.Combine(_stateFolder, "mailbox.pst");
         var message = new
         {
-            Subject = "Report", Flags = 1, Importance = 2,
+            Subject = "Report", Body = "Plain", BodyHtml = "", TransportMessageHeaders = "X-Note: one\r\n two: three", Flags = 1, Importance = 2,
             Recipients = new[] { new { EmailAddress = "ann@contoso.test", RecipientType = 1 }, new { EmailAddress = "bob@contoso.test", RecipientType = 2 } },
             Attachments = new[] { new { DisplayName = "note.txt", BinaryData = "hello"u8.ToArray() }, new { DisplayName = "large.bin", BinaryData = _large } }
         };
@@ -65,8 +65,8 @@ public class MigrationTests : IDisposable
         Assert.Equal("Inbox/Projects", $"{inbox["displayName"]}/{projects["displayName"]}");
         Assert.Equal("Kickoff", (string?)Assert.Single(await GetAsync($"mailFolders/{projects["id"]}/messages"))!["subject"]);
         var message = Assert.Single(await GetAsync($"mailFolders/{inbox["id"]}/messages"))!;
-        Assert.Equal("Report high true ann@contoso.test bob@contoso.test",
-            $"{message["subject"]} {message["importance"]} {message["isRead"]} {message["toRecipients"]![0]!["emailAddress"]!["address"]} {message["ccRecipients"]![0]!["emailAddress"]!["address"]}");
+        Assert.Equal("Report high true ann@contoso.test bob@contoso.test Plain one two: three",
+            $"{message["subject"]} {message["importance"]} {message["isRead"]} {message["toRecipients"]![0]!["emailAddress"]!["address"]} {message["ccRecipients"]![0]!["emailAddress"]!["address"]} {message["body"]!["content"]} {message["internetMessageHeaders"]![0]!["value"]}");
         Assert.Equal(
             ["note.txt " + Convert.ToBase64String("hello"u8.ToArray()), "large.bin " + Convert.ToBase64String(_large)],
             (await GetAsync($"messages/{message["id"]}/attachments")).Select(a => $"{a!["name"]} {a["contentBytes"]}"));
