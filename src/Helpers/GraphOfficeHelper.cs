@@ -27,7 +27,7 @@ namespace JalviTix.Helpers
     public partial class GraphOfficeHelper : IDisposable
     {
         // Large attachment upload with bounded retry
-        private async Task<bool> UploadLargeAttachmentAsync(string userEmail, string messageId, string mentryId, MapiAttachment attachment, IncrementalHelper tracker, CancellationToken token)
+        private async Task<bool> UploadLargeAttachmentAsync(string userEmail, string messageId, string entryId, MapiAttachment attachment, IncrementalHelper tracker, CancellationToken token)
         {
             // Any exception escaping the retry loop, including the cancellation thrown at the top
             // of each attempt, lands in the outer catch. That path returns false without marking
@@ -112,14 +112,14 @@ namespace JalviTix.Helpers
                             Log($"[412][ATTEMPT {attempt}/6] Conflict for messageId:{messageId}. Refreshing message state. Raw:{ex.RawResponseBody}");
                             try
                             {
-                                var exact = await ExecuteWithRetryAsync(() => _graphClient.Users[userEmail]
+                                var refreshed = await ExecuteWithRetryAsync(() => _graphClient.Users[userEmail]
                                     .Messages[messageId].GetAsync(req =>
                                     {
                                         req.QueryParameters.Select = new[] { "id" };
                                     }), "RefreshMessageAfter412", token, 6).ConfigureAwait(false);
                                 // If the lookup returns nothing, the old id is kept so the next
                                 // attempt still has a target.
-                                messageId = exact?.Id ?? messageId;
+                                messageId = refreshed?.Id ?? messageId;
                                 await Task.Delay(TimeSpan.FromMilliseconds(500), token).ConfigureAwait(false);
                                 continue;
                             }
@@ -154,20 +154,17 @@ namespace JalviTix.Helpers
                 // FAIL FAST after all attempts exhausted
                 if (lastServiceEx != null)
                 {
-                    var attNum1 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker?.MarkAttachmentAsFailed(mentryId, messageId, attNum1);
+                    tracker?.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB. Last error: {lastServiceEx.ResponseStatusCode} {lastServiceEx.Message}. Raw:{lastServiceEx.RawResponseBody}");
                 }
                 else if (lastEx != null)
                 {
-                    var attNum2 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker?.MarkAttachmentAsFailed(mentryId, messageId, attNum2);
+                    tracker?.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB. Last error: {lastEx.Message}");
                 }
                 else
                 {
-                    var attNum3 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker?.MarkAttachmentAsFailed(mentryId, messageId, attNum3);
+                    tracker?.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB.");
                 }
                 return false;
@@ -210,7 +207,7 @@ namespace JalviTix.Helpers
         }
 
         // Retry failed large attachments with same resilient strategy
-        private async Task<bool> UploadFailedLargeAttachmentAsync(string userEmail, string messageId, string mentryId, MapiAttachment attachment, HistoryInfoModel history, IncrementalHelper tracker, CancellationToken token)
+        private async Task<bool> UploadFailedLargeAttachmentAsync(string userEmail, string messageId, string entryId, MapiAttachment attachment, HistoryInfoModel history, IncrementalHelper tracker, CancellationToken token)
         {
             try
             {
@@ -278,12 +275,12 @@ namespace JalviTix.Helpers
                             Log($"[412][ATTEMPT {attempt}/6] Conflict for messageId:{messageId}. Refreshing message state. Raw:{ex.RawResponseBody}");
                             try
                             {
-                                var exact = await ExecuteWithRetryAsync(() => _graphClient.Users[userEmail]
+                                var refreshed = await ExecuteWithRetryAsync(() => _graphClient.Users[userEmail]
                                     .Messages[messageId].GetAsync(req =>
                                     {
                                         req.QueryParameters.Select = new[] { "id" };
                                     }), "RefreshMessageAfter412", token, 6).ConfigureAwait(false);
-                                messageId = exact?.Id ?? messageId;
+                                messageId = refreshed?.Id ?? messageId;
                                 await Task.Delay(TimeSpan.FromMilliseconds(500), token).ConfigureAwait(false);
                                 continue;
                             }
@@ -314,20 +311,17 @@ namespace JalviTix.Helpers
 
                 if (lastServiceEx != null)
                 {
-                    var attNum1 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker.MarkAttachmentAsFailed(mentryId, messageId, attNum1);
+                    tracker.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB. Last error: {lastServiceEx.ResponseStatusCode} {lastServiceEx.Message}. Raw:{lastServiceEx.RawResponseBody}");
                 }
                 else if (lastEx != null)
                 {
-                    var attNum2 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker.MarkAttachmentAsFailed(mentryId, messageId, attNum2);
+                    tracker.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB. Last error: {lastEx.Message}");
                 }
                 else
                 {
-                    var attNum3 = attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString();
-                    tracker.MarkAttachmentAsFailed(mentryId, messageId, attNum3);
+                    tracker.MarkAttachmentAsFailed(entryId, messageId, attachment.Properties[MapiPropertyTag.PR_ATTACH_NUM].ToString());
                     Log($"[FAIL] Large attachment upload failed after 6 attempts for messageId:{messageId}, attachment:'{name}', size:{sizeMb}MB.");
                 }
                 return false;
@@ -450,13 +444,13 @@ namespace JalviTix.Helpers
                                     // (times, addresses) stay whole. A folded continuation line
                                     // (starting with white space) joins the header before it;
                                     // other lines without a colon, or starting with one, are skipped.
-                                    var parts = line.IndexOf(':');
+                                    var colonIndex = line.IndexOf(':');
                                     if (line.Length > 0 && char.IsWhiteSpace(line[0]) && headers.Count > 0)
                                         headers[^1].Value += " " + line.Trim();
-                                    else if (parts > 0)
+                                    else if (colonIndex > 0)
                                     {
-                                        string name = line.Substring(0, parts).Trim();
-                                        string value = line.Substring(parts + 1).Trim();
+                                        string name = line.Substring(0, colonIndex).Trim();
+                                        string value = line.Substring(colonIndex + 1).Trim();
                                         headers.Add(new InternetMessageHeader { Name = name, Value = value });
                                     }
                                 }

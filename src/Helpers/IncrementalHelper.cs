@@ -35,8 +35,8 @@ public class IncrementalHelper
 
     public void MarkMigrated(string entryId, string messageId) => Change(s => s.Migrated[entryId] = messageId);
 
-    public void MarkAttachmentAsFailed(string mentryId, string messageId, string attNum) =>
-        Change(s => s.FailedAttachments.Add(new FailedAttachment(mentryId, messageId, attNum)));
+    public void MarkAttachmentAsFailed(string entryId, string messageId, string attachmentNumber) =>
+        Change(s => s.FailedAttachments.Add(new FailedAttachment(entryId, messageId, attachmentNumber)));
 
     public List<FailedAttachment> GetFailedAttachments()
     {
