@@ -9,7 +9,7 @@ namespace JalviTix.Helpers
     {
         /// <summary>
         /// Returns a resource stream from an embedded assembly resource.
-        /// Useful for PNGs, Text files, And other assets.
+        /// Useful for PNGs, text files and other assets.
         /// </summary>
         public static Stream GetResourceStream(string resourcePath)
         {
@@ -23,11 +23,8 @@ namespace JalviTix.Helpers
             // Convert path to dot-notation (Assembly.Resource.Path)
             string fullResourceName = $"{assemblyName}.{resourcePath.Replace("/", ".")}";
 
-            // Get embedded resource
-            Stream? stream = assembly.GetManifestResourceStream(fullResourceName);
-
             // Returns null despite the non-null return type when no resource has that name.
-            return stream!;
+            return assembly.GetManifestResourceStream(fullResourceName)!;
         }
 
 

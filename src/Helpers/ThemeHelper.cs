@@ -103,17 +103,17 @@ namespace JalviTix.Helpers
                 var prefix = m.Groups[1].Value;
 
                 // Check if the original value has !important specified
-                var hasImportant = m.Value.EndsWith("!important") ? " !important" : "";
+                var importantSuffix = m.Value.EndsWith("!important") ? " !important" : "";
 
-                // Return the modified color with the preserved prefix And !important (if applicable)
-                return prefix + newColor + hasImportant;
+                // Return the modified color with the preserved prefix and !important (if applicable)
+                return prefix + newColor + importantSuffix;
             }), RegexOptions.IgnoreCase);
         }
 
-        // Inject global style for background And text color in the <head> tag
+        // Inject global style for background and text color in the <head> tag
         private static string InjectGlobalStyle(string html, string backgroundColor, string foregroundColor)
         {
-            // Create a style block that forces the background color And text color for all elements
+            // Create a style block that forces the background color and text color for all elements
             string globalStyle = $@"
             <style>
                 body, div, p {{
@@ -138,7 +138,7 @@ namespace JalviTix.Helpers
         // Replaces the color of anchor tags (hyperlinks) to match the foreground color
         private static string ReplaceAnchorColors(string html, string foregroundColor)
         {
-            // Pattern to find anchor tags And attach the new color
+            // Pattern to find anchor tags and attach the new color
             return Regex.Replace(html, @"<a\s+([^>]*)>", new MatchEvaluator(m =>
             {
                 // Get the attributes of the anchor tag
