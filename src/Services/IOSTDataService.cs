@@ -13,10 +13,10 @@ namespace JalviTix.Services
         /// <summary>
         /// FolderInfo comes from the Aspose PST storage API, which also reads OST files.
         /// </summary>
-        Task<IEnumerable<FolderInfo>> GetEmailFoldersAsync(string OstFilePath);
-        Task<IEnumerable<FolderInfo>> GetContactFoldersAsync(string OstFilePath);
-        Task<IEnumerable<FolderInfo>> GetCalendarFoldersAsync(string OstFilePath);
-        Task<IEnumerable<FolderInfo>> GetTaskFoldersAsync(string OstFilePath);
-        Task<IEnumerable<FolderInfo>> GetNoteFoldersAsync(string OstFilePath);
+        Task<IEnumerable<FolderInfo>> GetEmailFoldersAsync(string ostFilePath);
+        Task<IEnumerable<FolderInfo>> GetContactFoldersAsync(string ostFilePath);
+        Task<IEnumerable<FolderInfo>> GetCalendarFoldersAsync(string ostFilePath);
+        Task<IEnumerable<FolderInfo>> GetTaskFoldersAsync(string ostFilePath);
+        Task<IEnumerable<FolderInfo>> GetNoteFoldersAsync(string ostFilePath);
     }
 }

@@ -6,11 +6,11 @@ public class OSTDataService : IOSTDataService
 {
     private readonly Dictionary<string, PersonalStorage> _storages = new();
 
-    public Task<IEnumerable<FolderInfo>> GetEmailFoldersAsync(string OstFilePath) => GetFoldersAsync(OstFilePath, "IPF.Note");
-    public Task<IEnumerable<FolderInfo>> GetContactFoldersAsync(string OstFilePath) => GetFoldersAsync(OstFilePath, "IPF.Contact");
-    public Task<IEnumerable<FolderInfo>> GetCalendarFoldersAsync(string OstFilePath) => GetFoldersAsync(OstFilePath, "IPF.Appointment");
-    public Task<IEnumerable<FolderInfo>> GetTaskFoldersAsync(string OstFilePath) => GetFoldersAsync(OstFilePath, "IPF.Task");
-    public Task<IEnumerable<FolderInfo>> GetNoteFoldersAsync(string OstFilePath) => GetFoldersAsync(OstFilePath, "IPF.StickyNote");
+    public Task<IEnumerable<FolderInfo>> GetEmailFoldersAsync(string ostFilePath) => GetFoldersAsync(ostFilePath, "IPF.Note");
+    public Task<IEnumerable<FolderInfo>> GetContactFoldersAsync(string ostFilePath) => GetFoldersAsync(ostFilePath, "IPF.Contact");
+    public Task<IEnumerable<FolderInfo>> GetCalendarFoldersAsync(string ostFilePath) => GetFoldersAsync(ostFilePath, "IPF.Appointment");
+    public Task<IEnumerable<FolderInfo>> GetTaskFoldersAsync(string ostFilePath) => GetFoldersAsync(ostFilePath, "IPF.Task");
+    public Task<IEnumerable<FolderInfo>> GetNoteFoldersAsync(string ostFilePath) => GetFoldersAsync(ostFilePath, "IPF.StickyNote");
 
     private Task<IEnumerable<FolderInfo>> GetFoldersAsync(string path, string containerClass) => Task.Run(() =>
     {

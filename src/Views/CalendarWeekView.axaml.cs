@@ -16,7 +16,7 @@ namespace JalviTix.Views
             // non-Control sender is ignored and no menu opens.
             if (sender is Control c)
             {
-                // Show the attached context‐menu (flyout)
+                // Show the attached context-menu (flyout)
                 Avalonia.Controls.Primitives.FlyoutBase.ShowAttachedFlyout(c);
             }
         }
@@ -28,7 +28,7 @@ namespace JalviTix.Views
         {
             if (sender is Control c)
             {
-                // Show the attached context‐menu (flyout)
+                // Show the attached context-menu (flyout)
                 Avalonia.Controls.Primitives.FlyoutBase.ShowAttachedFlyout(c);
             }
         }
